@@ -110,12 +110,12 @@ public class AssetBundleConfig
     /// <summary>
     /// Same lookup as GetResourceAssetBundleList, but against the scene table.
     /// </summary>
-    public bool GetSceneAssetBundleList(string _strResourceName, List<string> _lstAssetBundle)
+    public bool GetSceneAssetBundleList(string _strSceneName, List<string> _lstAssetBundle)
     {
         _lstAssetBundle.Clear();
-        if (m_mapScene.ContainsKey(_strResourceName))
+        if (m_mapScene.ContainsKey(_strSceneName))
         {
-            List<int> lstIndex = m_mapScene[_strResourceName];
+            List<int> lstIndex = m_mapScene[_strSceneName];
             foreach (int nIndex in lstIndex)
             {
                 if (m_lstAssetBundle.Count > nIndex)

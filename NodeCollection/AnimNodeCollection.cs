@@ -168,7 +168,7 @@ namespace NodeCollection
         /// Reparents under EffectRoot before anything else, so effects outlive the object that
         /// spawned them.
         /// </summary>
-        public void BeginAnim(GameObject ArmGameObj, Dictionary<string, Transform> transMap, Transform curAnimTrans) {
+        public void BeginAnim(GameObject ArmGameObj, Dictionary<string, Transform> transMap, Transform curAimTran) {
             transform.parent = EffectRoot.transform;
             // A null ArmGameObj keeps the current RefObjectNode and scale.
             if (ArmGameObj != null) {
@@ -190,7 +190,7 @@ namespace NodeCollection
                 BaseAnimNode node = c.GetComponent<BaseAnimNode>();
 
                 if (node != null) {
-                    node.OnBegin(transMap, curAnimTrans);
+                    node.OnBegin(transMap, curAimTran);
                 }
             }
             IsBegin = true;
@@ -224,18 +224,17 @@ namespace NodeCollection
                 return;
             }
 
-            // Open-ended loop; it ends once a suffix no sibling uses is found. Here "unique" is
-            // true when the name is taken.
+            // Open-ended loop; it ends once a suffix no sibling uses is found.
             for (int i = 0; ; ++i) {
                 string newName = obj.name + "_" + i.ToString();
-                bool unique = false;
+                bool taken = false;
                 foreach (Transform c in gameObject.transform) {
                     if (c.gameObject != obj && c.gameObject.name == newName) {
-                        unique = true;
+                        taken = true;
                         break;
                     }
                 }
-                if (!unique) {
+                if (!taken) {
                     obj.name = newName;
                     break;
                 }

@@ -7,7 +7,7 @@ namespace NodeCollection
 	{
         public bool Triggered = false;
         GameObject MainCamera;
-        Camera mCamera;
+        Camera EffectCamera;
         Vector3 _SmoothVelocity = Vector3.zero;
         /// <summary>
         /// Used both as the coroutine lifetime and as the SmoothDamp time, in seconds.
@@ -17,7 +17,7 @@ namespace NodeCollection
         void Start()
         {
                 MainCamera = GameObject.FindGameObjectWithTag("MainCamera");
-                mCamera = GetComponentInChildren<Camera>();
+                EffectCamera = GetComponentInChildren<Camera>();
         }
 
         /// <summary>
@@ -43,11 +43,11 @@ namespace NodeCollection
             if (val)
             {
                 targetCamera = MainCamera.camera;
-                originalCamera = mCamera;
+                originalCamera = EffectCamera;
             }
             else
             {
-                targetCamera = mCamera;
+                targetCamera = EffectCamera;
                 originalCamera = MainCamera.camera;
             }
             while(true)
@@ -60,7 +60,7 @@ namespace NodeCollection
         void TriggerEffect(bool val)
         {
             MainCamera.camera.enabled = !val;
-            mCamera.enabled = val;
+            EffectCamera.enabled = val;
         }
 
         public override void OnPreUpdate()
@@ -74,17 +74,17 @@ namespace NodeCollection
         /// </summary>
         public override void OnUpdate() {
             base.OnUpdate();
-            if (MainCamera == null || mCamera == null) return;
+            if (MainCamera == null || EffectCamera == null) return;
             transform.position = Collection.RefObjectNode.transform.position;
             transform.rotation = Collection.RefObjectNode.transform.rotation;
             // Exactly one of the two cameras is enabled at a time, chosen by Triggered.
             if (Triggered)
             {
                 MainCamera.camera.enabled = false;
-                mCamera.enabled = true;
+                EffectCamera.enabled = true;
             } else
             {
-                mCamera.enabled = false;
+                EffectCamera.enabled = false;
                 MainCamera.camera.enabled = true;
             }
         }

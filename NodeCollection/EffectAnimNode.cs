@@ -168,7 +168,7 @@ namespace NodeCollection
         /// A rejected effect is deactivated and not bound. Once inactive, it stays inactive until
         /// something else reactivates it.
         /// </summary>
-        public override void OnBegin(Dictionary<string, Transform> transMap, Transform curAnimTrans)
+        public override void OnBegin(Dictionary<string, Transform> transMap, Transform curAimTran)
         {
             if (CheckActive(Level) == false)
             {
@@ -202,7 +202,7 @@ namespace NodeCollection
             }
             if (Type == BindingType.BT_Transfrom && Collection.RefObjectNode != null)
             {
-                CurAimTran = curAnimTrans;
+                CurAimTran = curAimTran;
                 if (CurAimTran == null)
                 {
                     Debug.LogError("failed to find CurAimTran!!!");
