@@ -83,7 +83,6 @@ public class AssetBundleLoader : MonoBehaviour
                 // Unload(false) releases the bundle but keeps the main asset already taken from it
                 // alive.
                 configAB.Unload(false);
-                configAB = null;
             }
             else
             {
@@ -112,8 +111,7 @@ public class AssetBundleLoader : MonoBehaviour
         {
             if (!m_mapAssetBundle.ContainsKey(strAssetBundle))
             {
-                string strTemp = CheckAndGetPath(strAssetBundle);
-                AssetBundle ab = AssetBundle.CreateFromFile(strTemp);
+                AssetBundle ab = AssetBundle.CreateFromFile(CheckAndGetPath(strAssetBundle));
                 if (ab != null)
                 {
                     m_mapAssetBundle.Add(strAssetBundle, ab);
@@ -143,15 +141,13 @@ public class AssetBundleLoader : MonoBehaviour
         if (m_aAssetBundleConfig != null)
         {
             // Resource keys are looked up in lower case.
-            string strTemp = strName.ToLower();
             List<string> lstBundle = new List<string>();
-            if (m_aAssetBundleConfig.GetResourceAssetBundleList(strTemp, lstBundle))
+            if (m_aAssetBundleConfig.GetResourceAssetBundleList(strName.ToLower(), lstBundle))
             {
                 AssetBundle ab = BeginAssetBundleDependence(lstBundle);
                 if (ab != null)
                 {
-                    UnityEngine.Object obj = ab.mainAsset;
-                    return obj;
+                    return ab.mainAsset;
                 }
             }
             Debug.Log("Can't find resource in AB.[" + strName + "]");
@@ -197,13 +193,13 @@ public class AssetBundleLoader : MonoBehaviour
             if (m_aAssetBundleConfig.GetSceneAssetBundleList(strSceneName, lstBundle))
             {
                 // Only the first bundle in the list is opened for a scene.
-                string strTempPath = CheckAndGetPath(lstBundle[0]);
-                if (strTempPath != null) strTempPath = "file://" + strTempPath;
-                www = new WWW(strTempPath);
+                string strScenePath = CheckAndGetPath(lstBundle[0]);
+                if (strScenePath != null) strScenePath = "file://" + strScenePath;
+                www = new WWW(strScenePath);
                 while (!www.isDone) yield return 0;
                 if (www.assetBundle == null)
                 {
-                    Debug.LogError("Load Scene from ab fail, name = " + strTempPath);
+                    Debug.LogError("Load Scene from ab fail, name = " + strScenePath);
                 }
             }
         }
@@ -212,11 +208,7 @@ public class AssetBundleLoader : MonoBehaviour
         if (www != null && www.assetBundle != null)
         {
             www.assetBundle.Unload(false);
-            if (www != null)
-            {
-            	www.Dispose();
-            }
-			www = null;
+            www.Dispose();
         }
         Resources.UnloadUnusedAssets();
     }
