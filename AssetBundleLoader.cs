@@ -194,20 +194,22 @@ public class AssetBundleLoader : MonoBehaviour
             {
                 // Only the first bundle in the list is opened for a scene.
                 string strScenePath = CheckAndGetPath(lstBundle[0]);
-                if (strScenePath != null) strScenePath = "file://" + strScenePath;
-                www = new WWW(strScenePath);
-                while (!www.isDone) yield return 0;
-                if (www.assetBundle == null)
+                if (strScenePath != null)
                 {
-                    Debug.LogError("Load Scene from ab fail, name = " + strScenePath);
+                    www = new WWW("file://" + strScenePath);
+                    while (!www.isDone) yield return 0;
+                }
+                if (www == null || www.assetBundle == null)
+                {
+                    Debug.LogError("Load Scene from ab fail, name = " + (strScenePath ?? lstBundle[0]));
                 }
             }
         }
         Application.LoadLevel(strSceneName);
         yield return 0;
-        if (www != null && www.assetBundle != null)
+        if (www != null)
         {
-            www.assetBundle.Unload(false);
+            if (www.assetBundle != null) www.assetBundle.Unload(false);
             www.Dispose();
         }
         Resources.UnloadUnusedAssets();

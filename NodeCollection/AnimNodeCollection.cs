@@ -172,6 +172,7 @@ namespace NodeCollection
             transform.parent = EffectRoot.transform;
             // A null ArmGameObj keeps the current RefObjectNode and scale.
             if (ArmGameObj != null) {
+                if (ArmGameObj != RefObjectNode) RefRootBip01 = null;
                 RefObjectNode = ArmGameObj;
                 UpdateRootNode();
                 if (ArmGameObj.transform.parent != null)

@@ -363,8 +363,8 @@ namespace NodeCollection
 
         }
         /// <summary>
-        /// Runtime placement. It matches the editor path when not in animation mode, with the
-        /// differences noted below.
+        /// Runtime placement. It matches the editor path when not in animation mode, except for the
+        /// first-frame threshold noted there.
         /// </summary>
         void OnGameMode()
         {
@@ -431,9 +431,7 @@ namespace NodeCollection
                         localPos.y = localPos.y - Collection.RefObjectNode.transform.position.y;
                         transform.position = localPos;
                         transform.rotation = Collection.RefObjectNode.transform.rotation;
-                        // Here the parent's scale is set, not the effect's own, so the parent must
-                        // exist and any of its other children are scaled too.
-                        transform.parent.transform.localScale = Collection.RefObjectNode.transform.localScale;
+                        transform.localScale = Collection.RefObjectNode.transform.localScale;
                     }
                 }
 

@@ -112,7 +112,8 @@ public class AssetBundleLoaderTests : EngineTest
 
         loader.LoadSceneFromAssetBundle("cave");
         Frames(3);
-        Assert.Contains("Load Scene from ab fail", log.ToString());
+        Assert.Contains("Load Scene from ab fail, name = cave.unity3d", log.ToString());
+        Assert.Contains("Level 'cave' couldn't be loaded", log.ToString());
         Assert.Equal("town", Application.loadedLevelName);
     }
 

@@ -61,6 +61,11 @@ public class EffectCollectionTests : EffectTest
         GameObject bip = Child(root, "Bip01");
         collection.UpdateRootNode();
         Assert.Same(bip.transform, collection.RefRootBip01);
+
+        GameObject other = new GameObject("Villain");
+        GameObject otherBip = Child(other, "Bip01");
+        collection.BeginAnim(other, null, null);
+        Assert.Same(otherBip.transform, collection.RefRootBip01);
     }
 
     [Fact]

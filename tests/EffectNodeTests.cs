@@ -69,6 +69,10 @@ public class EffectNodeTests : EffectTest
         AnimNodeCollection.FindFirstByName(character, "Hand").transform.position = new Vector3(5f, 3f, 0f);
         Frames(1);
         AssertAt(14f, 3f, 0f, node.transform.position);
+        character.transform.localScale = new Vector3(2f, 2f, 2f);
+        Frames(1);
+        AssertAt(2f, 2f, 2f, node.transform.localScale);
+        AssertAt(1f, 1f, 1f, node.Collection.transform.localScale);
 
         AssertAt(4f, 2f, 0f, Placed(EffectAnimNode.BindingType.BT_BoneSocket, true, 0.1f, out character).transform.position);
     }

@@ -105,7 +105,12 @@ namespace UnityEngine
         AssetBundle bundle;
         bool opened;
 
-        public WWW(string url) { this.url = url; }
+        /// <summary>The engine refuses a null url.</summary>
+        public WWW(string url)
+        {
+            if (url == null) throw new ArgumentNullException("url");
+            this.url = url;
+        }
 
         public bool isDone { get { return true; } }
 
@@ -114,7 +119,7 @@ namespace UnityEngine
         {
             get
             {
-                if (!opened && url != null && url.StartsWith("file://")) bundle = AssetBundle.CreateFromFile(url.Substring("file://".Length));
+                if (!opened && url.StartsWith("file://")) bundle = AssetBundle.CreateFromFile(url.Substring("file://".Length));
                 opened = true;
                 return bundle;
             }
